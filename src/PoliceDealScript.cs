@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Media;
 using System.Windows.Forms;
+using Screen = GTA.UI.Screen;
 using LemonUI;
 using LemonUI.Menus;
 using kidnap;
