@@ -334,13 +334,30 @@ namespace GTA
 
         public void ClearAllImmediately() => ClearAll();
 
-        public void FleeFrom(Ped ped) => this.ped.FleeingFrom = ped;
+        // Each of these tasks replaces what the ped was doing.
+        public void FleeFrom(Ped ped)
+        {
+            ClearAll();
+            this.ped.FleeingFrom = ped;
+        }
 
-        public void Combat(Ped target) => ped.CombatTarget = target;
+        public void Combat(Ped target)
+        {
+            ClearAll();
+            ped.CombatTarget = target;
+        }
 
-        public void AimGunAtEntity(Entity target, int duration, bool instantBlendToAim) => ped.AimTarget = target;
+        public void AimGunAtEntity(Entity target, int duration, bool instantBlendToAim)
+        {
+            ClearAll();
+            ped.AimTarget = target;
+        }
 
-        public void EnterVehicle(Vehicle vehicle, VehicleSeat seat, int timeout = -1, float speed = 1f, int flag = 0) => ped.HeadingFor = vehicle;
+        public void EnterVehicle(Vehicle vehicle, VehicleSeat seat, int timeout = -1, float speed = 1f, int flag = 0)
+        {
+            ClearAll();
+            ped.HeadingFor = vehicle;
+        }
 
         public void LeaveVehicle() => ped.CurrentVehicle = null;
     }
