@@ -55,32 +55,20 @@ namespace kidnap
                 Notification.PostTicker("~b~KidnappedMod:~r~\n\nINI FILE IS NOT FOUND, PLEASE REINSTALL THE MOD!", true, true);
                 mod = false;
             }
-            else
-            {
-                mod = true;
-            }
             if (!File.Exists("scripts/sounds/radio.wav"))
             {
                 Notification.PostTicker("~b~KidnappedMod:~r~\n\nSOUND FILE IS NOT FOUND, PLEASE REINSTALL THE MOD!", true, true);
                 mod = false;
-            }
-            else
-            {
-                mod = true;
             }
             if (!Directory.Exists("scripts/sounds"))
             {
                 Notification.PostTicker("~b~KidnappedMod:~r~\n\nSOUNDS FOLDER IS NOT FOUND, PLEASE REINSTALL THE MOD!", true, true);
                 mod = false;
             }
-            else
-            {
-                mod = true;
-            }
             if (mod == false) return;
 			// Key names are parsed as Keys values. A missing entry falls back to the same default
 			// as the field initialiser.
-			ScriptSettings config = ScriptSettings.Load(@"scripts\kidnap.ini");
+			ScriptSettings config = ScriptSettings.Load(@"scripts/kidnap.ini");
             menu_key = config.GetValue<Keys>("Config", "MenuKey", Keys.F2);
             grab_key = config.GetValue<Keys>("Config", "GrabKey", Keys.G);
             cuff_key = config.GetValue<Keys>("Config", "CuffKey", Keys.E);

@@ -26,7 +26,7 @@ namespace Kidnap
         /// them into veh4.
         /// </summary>
         public static Ped cuffed_cop = null;
-        SoundPlayer s = new SoundPlayer(@"scripts\sounds\radio.wav");
+        SoundPlayer s = new SoundPlayer(@"scripts/sounds/radio.wav");
         /// <summary>
         /// dealon means the radio has been taken. dealon2 false means the call has not been made
         /// yet; conv sets it back to true.
