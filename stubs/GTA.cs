@@ -457,7 +457,7 @@ namespace GTA
 
     public enum BlipSprite { Standard, Friend }
 
-    public enum BlipColor { Red, Blue }
+    public enum BlipColor { White, Red, Blue }
 
     [Flags]
     public enum AnimationFlags { None = 0, Loop = 1, StayInEndFrame = 2, UpperBodyOnly = 16, ReorientWhenFinished = 128 }

@@ -58,6 +58,22 @@ namespace Tests
             return ped;
         }
 
+        protected static Ped Cuffed(PedType type)
+        {
+            Ped ped = PedAt(type, 1f);
+            Press(Keys.E);
+            return ped;
+        }
+
+        /// <summary>
+        /// A vehicle that many metres from the player, as the player's last vehicle.
+        /// </summary>
+        protected static Vehicle Car(float metres)
+        {
+            Player.LastVehicle = World.CreateVehicle(new Model("car"), Player.Position + new Vector3(0f, metres, 0f), 0f);
+            return Player.LastVehicle;
+        }
+
         /// <summary>
         /// What the screen has shown since the last call.
         /// </summary>
