@@ -587,6 +587,8 @@ namespace Kidnap
                     string nm = "random@arrests";
             string cnm = "generic_radio_chatter";
                 var plyr = Game.Player.Character;
+                 // Loaded here, before the call's three plays: Mono's Play loads on the thread pool, and loads at once clash.
+                 s.Load();
                  s.Play();
                 plyr.Task.PlayAnimation(nm, cnm, 8.0f, -1, AnimationFlags.UpperBodyOnly);
                 
