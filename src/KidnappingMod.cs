@@ -111,16 +111,20 @@ namespace kidnap
             mainMenu.Add(checkmod);
             mainMenu.Add(reboutton);
 
-            // Drops the captive reference and its marker so the cuff prompt and cuff key work
-            // again on a new ped.
+            // Drops the captive reference and its marker, and takes them off the shoulder or out of
+            // the trunk, so the cuff prompt and the cuff, grab and trunk keys work again on a new ped.
             reboutton.Activated += (sender, e) =>
             {
+                targetNpc?.Detach();
                 targetNpc = null;
                 cuffed = false;
+                grabbed = false;
+                npcin = false;
                 mainMenu.Visible = false;
                 Notification.PostTicker("~g~Script Restarted!", true, true);
                 if (blip != null && blip.Exists()) blip.Delete();
                 if (headprop != null && headprop.Exists()) headprop.Delete();
+                off = false;
             };
             checkmod.CheckboxChanged += (sender, e) =>
             {
@@ -136,19 +140,26 @@ namespace kidnap
             // turn the mod back on.
             pool.Process();
             if (mod == false) return;
-            // If the player dies, the captive state is cleared and the bag is removed, so nothing
-            // stays attached after respawn.
+            // If the player dies, the captive state is cleared, the captive is let go and the bag is
+            // removed, so nothing stays attached after respawn.
             if (targetNpc != null && Game.Player.Character.IsDead)
             {
                 targetNpc.AttachedBlip?.Delete();
+                targetNpc.Detach();
+                targetNpc.IsPersistent = false;
                 cuffed = false;
+                grabbed = false;
+                npcin = false;
                 targetNpc = null;
                 if (headprop != null && headprop.Exists()) headprop.Delete();
+                off = false;
             }
-            // A dead captive also clears npcin, so the trunk and grab keys do not stay locked.
+            // A dead captive also clears npcin and grabbed, so the trunk and grab keys do not stay
+            // locked.
             if (targetNpc != null && targetNpc.IsDead && targetNpc.Exists())
 			{
                 npcin = false;
+                grabbed = false;
                 targetNpc.AttachedBlip?.Delete();
 				cuffed = false;
 				targetNpc = null;
@@ -171,7 +182,7 @@ namespace kidnap
 				Ped[] NearestPeds = World.GetNearbyPeds(Game.Player.Character, 2f);
 				foreach (Ped p in NearestPeds)
 				{
-                    if (p.IsInVehicle()) break;
+                    if (p.IsInVehicle()) continue;
                     if (p != Game.Player.Character && p.IsHuman && p.IsAlive && !Kidnap.PoliceDealScript.cops.Contains(p))
 					{
 						GTA.UI.Screen.ShowHelpText($"Press ~b~{cuff_key} ~w~to cuff person (nearest)");
@@ -253,7 +264,7 @@ namespace kidnap
 					foreach (Ped p in NearestPeds)
 					{
                         if (p.IsInVehicle()) continue;
-                        if (p != Game.Player.Character && p.IsHuman && p.IsAlive)
+                        if (p != Game.Player.Character && p.IsHuman && p.IsAlive && !Kidnap.PoliceDealScript.cops.Contains(p))
 						{
 							CuffNpc(p);
 							break;
@@ -278,6 +289,8 @@ namespace kidnap
                         targetNpc.Task.FleeFrom(Game.Player.Character);
                         targetNpc.BlockPermanentEvents = false;
                         if (targetNpc.AttachedBlip != null) targetNpc.AttachedBlip.Delete();
+                        if (headprop != null && headprop.Exists()) headprop.Delete();
+                        off = false;
                         cuffed = false;
 						// Released police-type peds are handed over to PoliceDealScript through
 						// cuffed_cop.
@@ -297,11 +310,12 @@ namespace kidnap
 					grabbed = !grabbed;
 					if (grabbed == true)
                     {
-                        if (dist < 2f)
+                        // grabbed stays set only when the carry starts: in range and on foot.
+                        if (dist < 2f && !Game.Player.Character.IsInVehicle())
                         {
-                            if (Game.Player.Character.IsInVehicle()) return;
                             GrabNPC(targetNpc);
 						}
+                        else grabbed = false;
 					}
                     else
                     {

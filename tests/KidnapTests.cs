@@ -72,16 +72,21 @@ namespace Tests
             Ped ped = Cuffed(PedType.CivMale);
             Press(Keys.H);
             Prop sack = World.Entities.OfType<Prop>().Single();
+            Car(3f);
+            Press(Keys.G, Keys.K);
             Press(Keys.F2, Keys.Down, Keys.Enter);
             Assert.Contains("Script Restarted!", Seen());
             Assert.Null(KidnappingMod.targetNpc);
             Assert.Null(ped.AttachedBlip);
+            Assert.Null(ped.AttachedTo);
             Assert.False(sack.Exists());
 
             Ped next = PedAt(PedType.CivMale, 0.5f);
             Press(Keys.E);
             Assert.True(next.IsCuffed);
             Assert.Same(next, KidnappingMod.targetNpc);
+            Press(Keys.G);
+            Assert.Same(Player, next.AttachedTo);
         }
 
         [Fact]
@@ -138,6 +143,12 @@ namespace Tests
         public void CarryPutsTheCaptiveOnTheShoulderAndBackDownCuffed()
         {
             Ped ped = Cuffed(PedType.CivMale);
+            Player.Position = new Vector3(3f, 0f, 0f);
+            Press(Keys.G);
+            Assert.False(KidnappingMod.grabbed);
+            Assert.Equal("mp_arresting/idle", ped.Clip);
+
+            Player.Position = new Vector3(0f, 0f, 0f);
             Press(Keys.G);
             Assert.Same(Player, ped.AttachedTo);
             Assert.Equal("nm/firemans_carry", ped.Clip);
@@ -198,15 +209,20 @@ namespace Tests
             Assert.Null(KidnappingMod.targetNpc);
             Assert.False(KidnappingMod.cuffed);
             Assert.False(KidnappingMod.npcin);
+            Assert.False(KidnappingMod.grabbed);
             Assert.Null(ped.AttachedBlip);
 
             Ped next = PedAt(PedType.CivMale, 0.5f);
-            Press(Keys.E);
-            Assert.Same(next, KidnappingMod.targetNpc);
+            Press(Keys.E, Keys.G);
+            Assert.Same(Player, next.AttachedTo);
+            Press(Keys.K);
             Player.Kill();
             Script.TickAll();
             Assert.Null(KidnappingMod.targetNpc);
             Assert.False(KidnappingMod.cuffed);
+            Assert.False(KidnappingMod.grabbed || KidnappingMod.npcin);
+            Assert.Null(next.AttachedTo);
+            Assert.False(next.IsPersistent);
             Assert.Null(next.AttachedBlip);
         }
     }
