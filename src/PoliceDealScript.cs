@@ -237,6 +237,7 @@ namespace Kidnap
 
 
                         Screen.ShowSubtitle("~y~Supervisor:~w~ Alright free the officer", 8000);
+                        cuffed_cop = null;
                         uncuff_trg = true;
                    }
                     
@@ -286,14 +287,15 @@ namespace Kidnap
                              
                         KidnappingMod.CaptiveBlip.Delete(); Notification.PostTicker("~r~LSPD HAS ATTACKED!, ~y~DEAL ENDED!", true, true); dealon = false; dealon2 = true;
                             LSPD_DEAL = false;
+                            uncuff_trg = false; gives_money = false;
                      }
                 }
             }
             if(uncuff_trg)
             {
                    // While the captive is still held (grabbed) or npcin is true, the player has to
-                   // stay within 15 m of the deal point. Once uncuffed, the else branch completes
-                   // the deal.
+                   // stay within 15 m of the deal point. Once released (cuffed_cop set), the else
+                   // branch completes the deal.
                    if(kidnap.KidnappingMod.targetNpc != null && kidnap.KidnappingMod.grabbed || kidnap.KidnappingMod.targetNpc != null && kidnap.KidnappingMod.npcin)
                    {
                     // Must match the blip position created in conv and the position used in the
@@ -313,7 +315,7 @@ namespace Kidnap
 
                     }
                    }
-                   else if(!kidnap.KidnappingMod.cuffed)
+                   else if(!kidnap.KidnappingMod.cuffed && cuffed_cop != null)
                    {
                     // Uses veh4, the vehicle the supervisor spawned in, as the captive's ride
                     // away.
@@ -360,7 +362,7 @@ namespace Kidnap
                    
                    
             }
-             if(gives_money && kidnap.KidnappingMod.targetNpc != null && kidnap.KidnappingMod.targetNpc.IsAlive && kidnap.KidnappingMod.targetNpc.IsDead)
+             if(gives_money && kidnap.KidnappingMod.targetNpc == null || gives_money && kidnap.KidnappingMod.targetNpc.IsDead)
              {
 
                 foreach(var h in cops)
@@ -417,6 +419,7 @@ namespace Kidnap
                                      m.Task.Combat(y);
                             }
                             dealon = false; dealon2 = true; LSPD_DEAL = false;
+                            uncuff_trg = false;
                        }
                     
                 
@@ -454,6 +457,11 @@ namespace Kidnap
             Vector3 cop4 = new Vector3(-331.4951f, -1407.083f, 30.3550f);
             Vector3 cop5 = new Vector3(-344.7716f, -1410.578f, 29.6960f);
 
+            // A deal that ended in an attack leaves its units listed; they are let go here, or
+            // their fight would end this deal at once.
+            foreach (var c in cops) c.MarkAsNoLongerNeeded();
+            foreach (var v in vehs) v.MarkAsNoLongerNeeded();
+            cops.Clear(); vehs.Clear();
             veh = World.CreateVehicle(VehicleHash.Riot, cop1, 108.2526f);
             veh2 = World.CreateVehicle(VehicleHash.Riot, cop2, 285.9788f);
             veh3 = World.CreateVehicle(VehicleHash.Riot, cop3, 91.4521f);

@@ -114,20 +114,52 @@ namespace Tests
             Assert.Equal("FBI2", cop.HeadingFor.Model.Name);
             Assert.Contains("[ticker] Deal ended successfully", Seen());
             Assert.False(DealBlip.Exists());
+
+            // Not freed: the officer dies, or a unit attacks before the release.
+            Start();
+            cop = AtSupervisor("50000");
+            Press(Keys.Down, Keys.Down, Keys.Enter);
+            Player.Position = DealPoint;
+            cop.Kill();
+            Script.TickAll();
+            Script.TickAll();
+            Player.Position = NearSupervisor;
+            Cuffed(PedType.Cop);
+            Press(Keys.E);
+            string seen = Seen();
+            Assert.Contains("Where is the officer?", seen);
+            Assert.DoesNotContain("Deal ended successfully", seen);
+            Start();
+            AtSupervisor("50000");
+            Press(Keys.Down, Keys.Down, Keys.Enter);
+            Supervisor.Task.Combat(Player);
+            Press(Keys.G, Keys.E);
+            seen = Seen();
+            Assert.Contains("DEAL ENDED!", seen);
+            Assert.DoesNotContain("Deal ended successfully", seen);
         }
 
         [Fact]
-        public void KillingTheOfficerAfterTheMoneyMakesTheUnitsAttack()
+        public void KillingTheOfficerMakesTheUnitsAttack()
         {
             Ped cop = AtSupervisor("50000");
-            Press(Keys.Down, Keys.Enter);
-            Assert.Contains("Okay, the money with you, give me the officer", Seen());
             cop.Kill();
             Script.TickAll();
             Assert.Contains("Supervisor: Where is the officer?", Seen());
             Assert.All(PoliceDealScript.cops, c => Assert.True(c.IsInCombatAgainst(Player)));
             Press(Keys.Y);
             Assert.DoesNotContain("Here you are", Seen());
+
+            // After the money, wherever the officer is killed.
+            Start();
+            cop = AtSupervisor("50000");
+            Press(Keys.Down, Keys.Enter);
+            Assert.Contains("Okay, the money with you, give me the officer", Seen());
+            Player.Position = DealPoint;
+            cop.Kill();
+            Script.TickAll();
+            Assert.All(PoliceDealScript.cops, c => Assert.True(c.IsInCombatAgainst(Player)));
+            Assert.False(DealBlip.Exists());
         }
 
         [Fact]
@@ -172,6 +204,11 @@ namespace Tests
             Script.TickAll();
             Assert.Contains("[ticker] LSPD HAS ATTACKED!, DEAL ENDED!", Seen());
             Assert.All(PoliceDealScript.cops, c => Assert.True(c.IsInCombatAgainst(Player)));
+
+            // A second deal with the same officer is not ended by the first one's units.
+            Press(Keys.B, Keys.Y);
+            Assert.DoesNotContain("ATTACKED", Seen());
+            Assert.Equal(6, PoliceDealScript.cops.Count);
         }
     }
 }
