@@ -28,7 +28,7 @@ namespace kidnap
         Keys headbox_key = Keys.H;                 // headbox key you can change
         public static Ped targetNpc;
         Blip blip;
-        public static Blip CaptiveBlip;
+        public static Blip DealBlip;
 		/// <summary>
 		/// Static capture state. targetNpc is the only captive, so only one person can be held at a
 		/// time.
@@ -41,7 +41,7 @@ namespace kidnap
 		/// </summary>
 		public static bool npcin;   //check if target is in trunk
         Prop headprop;
-        bool off;
+        bool headbox_on;
         bool mod = true;
         string dict = "mp_arresting";
         NativeMenu mainMenu;
@@ -102,18 +102,18 @@ namespace kidnap
 		private void OnAborted(object sender, EventArgs e)
 		{ 
             if (blip != null && blip.Exists()) blip.Delete();
-            if (CaptiveBlip != null && CaptiveBlip.Exists()) CaptiveBlip.Delete();
+            if (DealBlip != null && DealBlip.Exists()) DealBlip.Delete();
         }
 		private void AddItems()
         {
-            NativeItem reboutton = new NativeItem("Reset Script",   "~r~if targetnpc has glitched or disappeared or any thing happens unexpected\n\nthen use this ~r~option");
+            NativeItem resetButton = new NativeItem("Reset Script",   "~r~if targetnpc has glitched or disappeared or any thing happens unexpected\n\nthen use this ~r~option");
             NativeCheckboxItem checkmod = new NativeCheckboxItem("Enable Mod", "Enable mod or disable", true);
             mainMenu.Add(checkmod);
-            mainMenu.Add(reboutton);
+            mainMenu.Add(resetButton);
 
             // Drops the captive reference and its marker, and takes them off the shoulder or out of
             // the trunk, so the cuff prompt and the cuff, grab and trunk keys work again on a new ped.
-            reboutton.Activated += (sender, e) =>
+            resetButton.Activated += (sender, e) =>
             {
                 targetNpc?.Detach();
                 targetNpc = null;
@@ -124,7 +124,7 @@ namespace kidnap
                 Notification.PostTicker("~g~Script Restarted!", true, true);
                 if (blip != null && blip.Exists()) blip.Delete();
                 if (headprop != null && headprop.Exists()) headprop.Delete();
-                off = false;
+                headbox_on = false;
             };
             checkmod.CheckboxChanged += (sender, e) =>
             {
@@ -152,7 +152,7 @@ namespace kidnap
                 npcin = false;
                 targetNpc = null;
                 if (headprop != null && headprop.Exists()) headprop.Delete();
-                off = false;
+                headbox_on = false;
             }
             // A dead captive also clears npcin and grabbed, so the trunk and grab keys do not stay
             // locked.
@@ -282,7 +282,7 @@ namespace kidnap
                     float dist = Game.Player.Character.Position.DistanceTo(targetNpc.Position);
                     if (dist < 2f)
                     {
-                        Game.Player.Character.Task.PlayAnimation("mp_arresting", "a_uncuff", 8f, 2000, AnimationFlags.None);
+                        Game.Player.Character.Task.PlayAnimation(dict, "a_uncuff", 8f, 2000, AnimationFlags.None);
                         Wait(1500);
                         targetNpc.CanRagdoll = true;
                         Function.Call(Hash.SET_ENABLE_HANDCUFFS, targetNpc, false);
@@ -290,7 +290,7 @@ namespace kidnap
                         targetNpc.BlockPermanentEvents = false;
                         if (targetNpc.AttachedBlip != null) targetNpc.AttachedBlip.Delete();
                         if (headprop != null && headprop.Exists()) headprop.Delete();
-                        off = false;
+                        headbox_on = false;
                         cuffed = false;
 						// Released police-type peds are handed over to PoliceDealScript through
 						// cuffed_cop.
@@ -327,7 +327,7 @@ namespace kidnap
                         targetNpc.Detach();
                         Script.Wait(100);
 						Function.Call(Hash.SET_ENABLE_HANDCUFFS, targetNpc, true);
-                        targetNpc.Task.PlayAnimation("mp_arresting", "idle", 8f, -1, AnimationFlags.Loop | AnimationFlags.StayInEndFrame | AnimationFlags.ReorientWhenFinished);               
+                        targetNpc.Task.PlayAnimation(dict, "idle", 8f, -1, AnimationFlags.Loop | AnimationFlags.StayInEndFrame | AnimationFlags.ReorientWhenFinished);               
                     }
 				}
             }
@@ -364,10 +364,10 @@ namespace kidnap
 							// Offsets come from the model's rear-bottom corner. For example, min.Y
 							// = -2.5 gives -1.8 and min.Z = -0.6 gives 0.3, which places the ped
 							// just inside the rear.
-							var range_x = min.Y + 0.7f;
-							var range_z = min.Z + 0.9f;
+							var offset_y = min.Y + 0.7f;
+							var offset_z = min.Z + 0.9f;
 
-							Function.Call(Hash.ATTACH_ENTITY_TO_ENTITY, targetNpc, veh, boneidx, 0.00f, range_x, range_z, 0.00f, 0.00f, 90f, false, false, false, false, 2, true);
+							Function.Call(Hash.ATTACH_ENTITY_TO_ENTITY, targetNpc, veh, boneidx, 0.00f, offset_y, offset_z, 0.00f, 0.00f, 90f, false, false, false, false, 2, true);
 							// This local dict hides the field for the trunk clip only.
 							string dict = "savebighouse@";
 							string clip = "f_sleep_l_loop_bighouse";
@@ -388,34 +388,34 @@ namespace kidnap
             }
             if (e.KeyCode == headbox_key)
             {
-                bool nextpos = false;
+                bool nearnpc = false;
                 if (targetNpc != null && grabbed == false)
                 {
                     if (Game.Player.Character.IsInVehicle()) return;
                     float dist = Game.Player.Character.Position.DistanceTo(targetNpc.Position);
                     if (dist < 2f)
                     {
-                        nextpos = true;
+                        nearnpc = true;
                     }
                     else
                     {
                         Notification.PostTicker("~r~You are away from person", true, true);
-                        nextpos = false;
+                        nearnpc = false;
                         return;
                     }
-                    // off tracks whether the sack is on, and each press in range flips it.
-                    off = !off;
-                    if (off == true && nextpos == true)
+                    // Each press in range flips headbox_on, putting the sack on or taking it off.
+                    headbox_on = !headbox_on;
+                    if (headbox_on == true && nearnpc == true)
                     {
-                        Model hm = new Model("prop_food_bag2");     // head sack
+                        Model sack = new Model("prop_food_bag2");     // head sack
                         // Request starts loading the model, and the loop yields until it is ready
                         // before the prop is created.
-                        hm.Request(1000);
-                        while (!hm.IsLoaded) Wait(10);
+                        sack.Request(1000);
+                        while (!sack.IsLoaded) Wait(10);
                         int HeadBone = Function.Call<int>(Hash.GET_PED_BONE_INDEX, targetNpc, 31086);
                         // The spawn spot does not matter, because the prop is attached to the head
                         // bone on the next line.
-                        headprop = World.CreateProp(hm, Game.Player.Character.Position * 2f, true, false);
+                        headprop = World.CreateProp(sack, Game.Player.Character.Position * 2f, true, false);
                         Function.Call(Hash.ATTACH_ENTITY_TO_ENTITY, headprop, targetNpc, HeadBone, 0.2f, 0.05f, 0.05f, -0.0f, 100f, 190f, false, false, false, false, 2, true);
                     }
                     else

@@ -285,7 +285,7 @@ namespace Kidnap
                     if(d.IsInCombatAgainst(Game.Player.Character))
                     {
                              
-                        KidnappingMod.CaptiveBlip.Delete(); Notification.PostTicker("~r~LSPD HAS ATTACKED!, ~y~DEAL ENDED!", true, true); dealon = false; dealon2 = true;
+                        KidnappingMod.DealBlip.Delete(); Notification.PostTicker("~r~LSPD HAS ATTACKED!, ~y~DEAL ENDED!", true, true); dealon = false; dealon2 = true;
                             LSPD_DEAL = false;
                             uncuff_trg = false; gives_money = false;
                      }
@@ -308,7 +308,7 @@ namespace Kidnap
                         foreach (var d in cops)
                         {
                             d.Task.Combat(player);
-                            KidnappingMod.CaptiveBlip.Delete();
+                            KidnappingMod.DealBlip.Delete();
                             LSPD_DEAL = false; dealon = false; dealon2 = true;
                             uncuff_trg = false;
                         }
@@ -322,7 +322,7 @@ namespace Kidnap
                     cuffed_cop.Task.ClearAll();
                     cuffed_cop.Task.EnterVehicle(veh4,VehicleSeat.RightRear,-1,1f,0);
 
-                     KidnappingMod.CaptiveBlip.Delete();
+                     KidnappingMod.DealBlip.Delete();
                      LSPD_DEAL = false; dealon = false; dealon2 =true;
                      Notification.PostTicker("~g~Deal ended successfully", true, true);
                     uncuff_trg = false; foreach(var b in cops) { b.IsPersistent = false;b.MarkAsNoLongerNeeded();}
@@ -368,7 +368,7 @@ namespace Kidnap
                 foreach(var h in cops)
                 {
                     h.Task.Combat(Game.Player.Character);
-                    KidnappingMod.CaptiveBlip.Delete();
+                    KidnappingMod.DealBlip.Delete();
                     gives_money = false;
                     LSPD_DEAL = false; dealon = false; dealon2 = true;
                 }
@@ -544,11 +544,11 @@ namespace Kidnap
          
                 
             
-                KidnappingMod.CaptiveBlip = World.CreateBlip(new Vector3(-337.7916f, -1377.072f, 31.2957f));
-                KidnappingMod.CaptiveBlip.Sprite = BlipSprite.Standard;
-                KidnappingMod.CaptiveBlip.Color = BlipColor.Blue;
-                KidnappingMod.CaptiveBlip.Name = "LSPD DEAL";
-                Function.Call(Hash.SET_BLIP_FLASHES, KidnappingMod.CaptiveBlip.Handle, true);
+                KidnappingMod.DealBlip = World.CreateBlip(new Vector3(-337.7916f, -1377.072f, 31.2957f));
+                KidnappingMod.DealBlip.Sprite = BlipSprite.Standard;
+                KidnappingMod.DealBlip.Color = BlipColor.Blue;
+                KidnappingMod.DealBlip.Name = "LSPD DEAL";
+                Function.Call(Hash.SET_BLIP_FLASHES, KidnappingMod.DealBlip.Handle, true);
                 // dealon2 true together with LSPD_DEAL switches the Y key from "make the call" to
                 // "talk to supervisor".
                 dealon2 = true;

@@ -32,7 +32,7 @@ namespace Tests
         protected static void Start()
         {
             KidnappingMod.targetNpc = null;
-            KidnappingMod.CaptiveBlip = null;
+            KidnappingMod.DealBlip = null;
             KidnappingMod.cuffed = KidnappingMod.grabbed = KidnappingMod.npcin = false;
             PoliceDealScript.cuffed_cop = null;
             PoliceDealScript.cops.Clear();
