@@ -26,7 +26,7 @@ namespace Kidnap
         /// them into veh4.
         /// </summary>
         public static Ped cuffed_cop = null;
-        SoundPlayer s = new SoundPlayer(@"scripts/sounds/radio.wav");
+        SoundPlayer radio = new SoundPlayer(@"scripts/sounds/radio.wav");
         /// <summary>
         /// dealon means the radio has been taken. dealon2 false means the call has not been made
         /// yet; conv sets it back to true.
@@ -44,7 +44,6 @@ namespace Kidnap
         public static List<Ped> cops = new List<Ped>();
         private bool gives_money;
         private bool uncuff_trg;
-        private bool on;
 
         public PoliceDealScript()
         {
@@ -341,9 +340,9 @@ namespace Kidnap
                                 ped.Task.ClearAll();
                                 ped.Task.EnterVehicle(vehicle, VehicleSeat.Driver);
                             }
-                            foreach (var whi in cops)
+                            foreach (var cop in cops)
                             {
-                                if(whi.IsInVehicle())
+                                if(cop.IsInVehicle())
                                 {
                                     // Clearing both lists drops cops.Count to 0, which also ends
                                     // the outer for loop. Nothing further is released or deleted
@@ -408,15 +407,15 @@ namespace Kidnap
             // attack and ends the deal.
             if(LSPD_DEAL && kidnap.KidnappingMod.targetNpc == null || LSPD_DEAL && kidnap.KidnappingMod.targetNpc.IsDead)
             {
-                     var y = Game.Player.Character;
-                       if(y.Position.DistanceTo(fbi.Position) < 5f)
+                     var player = Game.Player.Character;
+                       if(player.Position.DistanceTo(fbi.Position) < 5f)
                        {
                           Screen.ShowSubtitle("~y~Supervisor:~w~ Where is the officer?",8000);
                                                     foreach (var m in cops)
                            {
                                      m.Weapons.Select(WeaponHash.AssaultRifle);
                              m.Task.AimGunAtEntity(Game.Player.Character, -1, false);
-                                     m.Task.Combat(y);
+                                     m.Task.Combat(player);
                             }
                             dealon = false; dealon2 = true; LSPD_DEAL = false;
                             uncuff_trg = false;
@@ -429,15 +428,15 @@ namespace Kidnap
             if(LSPD_DEAL && kidnap.KidnappingMod.targetNpc != null && kidnap.KidnappingMod.targetNpc.IsAlive)
             {
                  Vector3 Position_deal = new Vector3(-337.7916f, -1377.072f, 31.2957f);
-                var d = Game.Player.Character;
-                  var dis1 = d.Position.DistanceTo(fbi.Position);
-                 var dis2 = d.Position.DistanceTo(Position_deal);
-                       if(dis1 < 5f)
+                var player = Game.Player.Character;
+                  var supervisor_dist = player.Position.DistanceTo(fbi.Position);
+                 var deal_dist = player.Position.DistanceTo(Position_deal);
+                       if(supervisor_dist < 5f)
                        {
                            Screen.ShowHelpText("Press ~y~Y~w~ to speak with supervisor");
                            
                        }
-                       else if(dis2 < 10f)
+                       else if(deal_dist < 10f)
                    {
                        Screen.ShowHelpText("~r~Get closer to the supervisor");
                    }
@@ -493,7 +492,7 @@ namespace Kidnap
             foreach (var v in vehs)
             {
                 v.IsSirenActive = true;
-                Function.Call(Hash.SET_VEHICLE_SIREN, (Entity)v, true);
+                Function.Call(Hash.SET_VEHICLE_SIREN, v, true);
                 v.IsEngineRunning = true;
 
             }
@@ -516,8 +515,8 @@ namespace Kidnap
         /// </summary>
         void conv()
         {
-             string nm = "random@arrests";
-            string cnm = "generic_radio_chatter";
+             string dict = "random@arrests";
+            string animName = "generic_radio_chatter";
             
            
              
@@ -527,15 +526,15 @@ namespace Kidnap
               Screen.ShowSubtitle("~y~LSPD Supervisor:~w~ HEY! wait wait, who are you AND HOW DO YOU SPEAK IN THE CHANNEL?",8000);
               Wait(8000);
               Screen.ShowSubtitle("~b~You:~w~ IT DOESNT MATTER, YOUR OFFICER IS IMPORTANT, I DONT SPEAK MORE, HURRY OR THE OFFICER WILL DIE!",8000);
-                s.Play();
-                Game.Player.Character.Task.PlayAnimation(nm, cnm, 8.0f, -1, AnimationFlags.UpperBodyOnly);
+                radio.Play();
+                Game.Player.Character.Task.PlayAnimation(dict, animName, 8.0f, -1, AnimationFlags.UpperBodyOnly);
 
                 Wait(8000);
               Screen.ShowSubtitle("~y~LSPD Supervisor:~w~ Alright alright we will be at the deal area as soon as possbile, just dont hurt the officer",8000);
               Wait(8000);
               Screen.ShowSubtitle("~b~You:~w~ NO TIME!, GET YOUR PIGS THERE NOW!",8000);
-                s.Play();
-                Game.Player.Character.Task.PlayAnimation(nm, cnm, 8.0f, -1, AnimationFlags.UpperBodyOnly);
+                radio.Play();
+                Game.Player.Character.Task.PlayAnimation(dict, animName, 8.0f, -1, AnimationFlags.UpperBodyOnly);
 
                 Wait(8000);
                
@@ -573,10 +572,10 @@ namespace Kidnap
                 if (kidnap.KidnappingMod.targetNpc != null && kidnap.KidnappingMod.targetNpc.PedType == PedType.COP || kidnap.KidnappingMod.targetNpc != null && kidnap.KidnappingMod.targetNpc.PedType == PedType.SWAT
                 || kidnap.KidnappingMod.targetNpc != null && kidnap.KidnappingMod.targetNpc.PedType == PedType.ARMY)
                 {
-                    var u = Game.Player.Character;
-                    if(u.Position.DistanceTo(kidnap.KidnappingMod.targetNpc.Position) < 1.5f)
+                    var player = Game.Player.Character;
+                    if(player.Position.DistanceTo(kidnap.KidnappingMod.targetNpc.Position) < 1.5f)
                     {
-                         u.Task.PlayAnimation("missheist_agency2aig_13", "pickup_briefcase", 8.0f, -8.0f, 2000, AnimationFlags.UpperBodyOnly, 0f);
+                         player.Task.PlayAnimation("missheist_agency2aig_13", "pickup_briefcase", 8.0f, -8.0f, 2000, AnimationFlags.UpperBodyOnly, 0f);
                          Notification.PostTicker("~b~You stealed the police radio", true, true);
                          dealon = true;
                          // dealon2 turns false only after this short delay. Until then the Y
@@ -592,13 +591,13 @@ namespace Kidnap
             // Runs only after the radio has been taken and before the call has been made.
             if (e.KeyCode == Keys.Y && !dealon2 && dealon)
             {
-                    string nm = "random@arrests";
-            string cnm = "generic_radio_chatter";
+                    string dict = "random@arrests";
+            string animName = "generic_radio_chatter";
                 var plyr = Game.Player.Character;
                  // Loaded here, before the call's three plays: Mono's Play loads on the thread pool, and loads at once clash.
-                 s.Load();
-                 s.Play();
-                plyr.Task.PlayAnimation(nm, cnm, 8.0f, -1, AnimationFlags.UpperBodyOnly);
+                 radio.Load();
+                 radio.Play();
+                plyr.Task.PlayAnimation(dict, animName, 8.0f, -1, AnimationFlags.UpperBodyOnly);
                 
 
                 // conv sets dealon2 and LSPD_DEAL, so the next check is evaluated again in this
